@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using GameStateMgr;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 
 namespace XNACommon
@@ -414,13 +411,13 @@ namespace XNACommon
 
         }
 
-        private void DrawString(string lString, float lrX, float lrY, Microsoft.Xna.Framework.Graphics.Color lCol, float lrScale)
+        private void DrawString(string lString, float lrX, float lrY, Microsoft.Xna.Framework.Color lCol, float lrScale)
         {
             Vector2 lPos = new Vector2(0,0);
             Vector2 lSPos = new Vector2(lrX, lrY);
             Vector2 lShadowPos = new Vector2(2, 2);
 
-            mSpriteBatch.DrawString(mFont, lString, lSPos+lShadowPos, Microsoft.Xna.Framework.Graphics.Color.Black, 0f, lPos, lrScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0.5f);
+            mSpriteBatch.DrawString(mFont, lString, lSPos+lShadowPos, Microsoft.Xna.Framework.Color.Black, 0f, lPos, lrScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0.5f);
             mSpriteBatch.DrawString(mFont, lString, lSPos, lCol, 0f, lPos, lrScale, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0.5f);
         }
 
@@ -856,31 +853,24 @@ namespace XNACommon
 
         public void Render()
         {
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
             mTexturedQuad.Parameters["xWVPMatrix"].SetValue(mRenderProperties.WVPMatrix);
             mTexturedQuad.Parameters["xSpriteTexture"].SetValue(mTexture);
             mTexturedQuad.Parameters["xColour"].SetValue(mCol);
 
-            mGraphics.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-
-            mTexturedQuad.Begin();
+            mGraphics.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             foreach (EffectPass lPass in mTexturedQuad.CurrentTechnique.Passes)
             {
-                lPass.Begin();
+                lPass.Apply();
 
-                VertexDeclaration lVec = new VertexDeclaration(mGraphics.GraphicsDevice, VertexPositionTexture.VertexElements);
-                mGraphics.GraphicsDevice.VertexDeclaration = lVec;
-                mGraphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, quadVerts, 0, 2);
-
-                lPass.End();
+                VertexDeclaration lVec = VertexPositionTexture.VertexDeclaration;
+                mGraphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, quadVerts, 0, 2, lVec);
             }
 
-            mTexturedQuad.End();
-
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
-            mGraphics.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
+            mGraphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 

@@ -39,7 +39,7 @@ namespace XNACommon
             maModels = new Model[V_NUM_MODELS];
             for (int i = 0; i < V_NUM_MODELS; i++)
             {
-                maModels[i] = new Model();
+                maModels[i] = new Model(lSpriteBatch.GraphicsDevice, new System.Collections.Generic.List<ModelBone>(), new System.Collections.Generic.List<ModelMesh>());
             }
             mRand = new Random();
             mSpriteBatch = lSpriteBatch;

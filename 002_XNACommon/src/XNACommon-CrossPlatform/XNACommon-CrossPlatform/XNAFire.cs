@@ -84,33 +84,24 @@ namespace XNACommon
             // Transform the fire verts onto their actual position
             SetUpFireVertices(lFiREMat, lMeshPos, lFinalPos, lSize);
 
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             mFireEffect.Parameters["xWVPMatrix"].SetValue(WVPMatrix);
-            mGraphics.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.One;
-            mGraphics.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+            mGraphics.GraphicsDevice.BlendState = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One,
+                                                                   ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+            mGraphics.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
-            mGraphics.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            mGraphics.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-
-            mFireEffect.Begin();
             foreach (EffectPass pass in mFireEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 // Render the QUAD (1 FIRE)
-                VertexDeclaration vd = new VertexDeclaration(mGraphics.GraphicsDevice, VertexPositionTexture.VertexElements);
-                mGraphics.GraphicsDevice. VertexDeclaration = vd;
-                mGraphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, fireVertices, 0, 2);
-
-                pass.End();
+                VertexDeclaration vd = VertexPositionTexture.VertexDeclaration;
+                mGraphics.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, fireVertices, 0, 2, vd);
             }
-            mFireEffect.End();
 
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
-            mGraphics.GraphicsDevice.RenderState.AlphaSourceBlend = Blend.One;
-            mGraphics.GraphicsDevice.RenderState.DestinationBlend = Blend.Zero;
-            mGraphics.GraphicsDevice.RenderState.AlphaBlendEnable = false;
-            mGraphics.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
+            mGraphics.GraphicsDevice.BlendState = BlendState.Opaque;
+            mGraphics.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         } // RenderAFire()
 
         private void InitFireVerts()

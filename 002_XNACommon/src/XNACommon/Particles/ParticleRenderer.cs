@@ -41,7 +41,7 @@ namespace XNACommon.Particles
 
             try
             {
-                vertexdecl = new VertexDeclaration(lRenderProperties.mGraphics.GraphicsDevice, particlevertex.elements);
+                vertexdecl = new VertexDeclaration(particlevertex.elements);
             }
             catch (System.InvalidOperationException Ex)
             {
@@ -288,8 +288,6 @@ namespace XNACommon.Particles
                 mEffect.Parameters["RowWidth"].SetValue(ROWSIZE);
 
 
-                mRenderProperties.mGraphics.GraphicsDevice.VertexDeclaration = vertexdecl;
-
                 if (mbAdditive == true)
                 {
                     mEffect.CurrentTechnique = mEffect.Techniques["PointSpriteAdditive"];
@@ -299,18 +297,12 @@ namespace XNACommon.Particles
                     mEffect.CurrentTechnique = mEffect.Techniques["PointSprite"];
                 }
 
-                mEffect.Begin();
-
                 foreach (EffectPass pass in mEffect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();
+                    pass.Apply();
 
-                    mRenderProperties.mGraphics.GraphicsDevice.DrawUserPrimitives<particlevertex>(PrimitiveType.PointList, particlevertices, 0, parts);
-
-                    pass.End();
+                    mRenderProperties.mGraphics.GraphicsDevice.DrawUserPrimitives<particlevertex>(PrimitiveType.PointList, particlevertices, 0, parts, vertexdecl);
                 }
-
-                mEffect.End();
             }
         }
 

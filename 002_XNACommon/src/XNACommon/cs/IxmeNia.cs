@@ -15,7 +15,7 @@ namespace XNACommon
 			maParticle = new PGParticle[4096];
 			for (int i=0;i<4096;i++) { maParticle[i] = new PGParticle();	maParticle[i].Init(lContent, lAspectRatio); }	
 			maModels = new Model[16];
-			for (int i=0;i<16;i++) { maModels[i] = new Model(); }	
+			for (int i=0;i<16;i++) { maModels[i] = new Model(((IGraphicsDeviceService)lContent.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice, new System.Collections.Generic.List<ModelBone>(), new System.Collections.Generic.List<ModelMesh>()); }	
 			mRand = new Random();
 		}
 		

@@ -21,10 +21,10 @@ namespace XNACommon.Particles
 
 		public static VertexElement[] elements = new VertexElement[]
             {
-                new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-                new VertexElement(0, 12, VertexElementFormat.Single, VertexElementMethod.Default, VertexElementUsage.PointSize, 0),
-                new VertexElement(0, 16, VertexElementFormat.Vector4, VertexElementMethod.Default, VertexElementUsage.Color, 0),
-                new VertexElement(0, 32, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.Position, 1)
+                new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+                new VertexElement(12, VertexElementFormat.Single, VertexElementUsage.PointSize, 0),
+                new VertexElement(16, VertexElementFormat.Vector4, VertexElementUsage.Color, 0),
+                new VertexElement(32, VertexElementFormat.Vector2, VertexElementUsage.Position, 1)
             };
 		public static int elementsize = sizeof(float) * 10;
 		

@@ -39,16 +39,16 @@ namespace XNACommon
 				V_REFR_MAP_SIZE = pp.BackBufferHeight;
 			mReflectionMapRT = 
 				new RenderTarget2D(graphics.GraphicsDevice, V_REFL_MAP_SIZE, 
-                                     V_REFL_MAP_SIZE, 1, graphics.GraphicsDevice.DisplayMode.Format);
+                                     V_REFL_MAP_SIZE, false, graphics.GraphicsDevice.DisplayMode.Format, DepthFormat.Depth24);
 			mRefractionMapRT = 
 				new RenderTarget2D(graphics.GraphicsDevice, V_REFR_MAP_SIZE, 
-				                     V_REFR_MAP_SIZE, 1, graphics.GraphicsDevice.DisplayMode.Format);
+				                     V_REFR_MAP_SIZE, false, graphics.GraphicsDevice.DisplayMode.Format, DepthFormat.Depth24);
         mReflectionMapTex = 
                 new Texture2D(graphics.GraphicsDevice, V_REFL_MAP_SIZE, 
-                              V_REFL_MAP_SIZE, 1, TextureUsage.None, graphics.GraphicsDevice.DisplayMode.Format);
+                              V_REFL_MAP_SIZE, false, graphics.GraphicsDevice.DisplayMode.Format);
         mRefractionMapTex = 
                 new Texture2D(graphics.GraphicsDevice, V_REFR_MAP_SIZE, 
-                              V_REFR_MAP_SIZE, 1, TextureUsage.None, graphics.GraphicsDevice.DisplayMode.Format);
+                              V_REFR_MAP_SIZE, false, graphics.GraphicsDevice.DisplayMode.Format);
                   waterVertices = new VertexPositionTexture[6];
 			
 			float lrWaveLength = terrainWidth / 4f;
@@ -167,7 +167,7 @@ namespace XNACommon
 
 			if (mDeclaration != null)
 				mDeclaration = null;
-			mDeclaration = new VertexDeclaration(mGraphics.GraphicsDevice, VertexPositionNormalTexture.VertexElements);
+			mDeclaration = VertexPositionNormalTexture.VertexDeclaration;
 
 		}
 		
@@ -209,7 +209,7 @@ namespace XNACommon
 		
 		public void SetCameraToRenderReflection()
 		{
-			mGraphics.GraphicsDevice.SetRenderTarget(0, mReflectionMapRT);
+			mGraphics.GraphicsDevice.SetRenderTarget(mReflectionMapRT);
 			mGraphics.GraphicsDevice.Clear(Color.Black);			
 
 			mStoredCameraTarget = mRenderProperties.mCurrCameraTarget;
@@ -233,17 +233,14 @@ namespace XNACommon
 			
 			Plane p = new Plane(clipPlane);
 
-			mGraphics.GraphicsDevice.ClipPlanes[0].Plane = p;
-			mGraphics.GraphicsDevice.ClipPlanes[0].IsEnabled = true;
 		}
 
 		public void SetCameraToRenderWorld()
 		{
-			mGraphics.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+			mGraphics.GraphicsDevice.SetRenderTarget(null);
 			
-			mReflectionMapTex = mReflectionMapRT.GetTexture();
+			mReflectionMapTex = mReflectionMapRT;
 			
-			mGraphics.GraphicsDevice.ClipPlanes[0].IsEnabled = false;
 				
 	
 			mRenderProperties.mCurrCameraTarget = mStoredCameraTarget;
@@ -427,10 +424,9 @@ namespace XNACommon
 		public void DrawWaterTile()
 		{
 	
-			 mGraphics.GraphicsDevice.VertexDeclaration = mDeclaration;
 			 if (Keyboard.GetState().IsKeyDown(Keys.S))
-				mGraphics.GraphicsDevice.RenderState.FillMode = FillMode.WireFrame;
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
+				mGraphics.GraphicsDevice.RasterizerState = new RasterizerState { FillMode = FillMode.WireFrame };
+            mGraphics.GraphicsDevice.RasterizerState = new RasterizerState { FillMode = mGraphics.GraphicsDevice.RasterizerState.FillMode, CullMode = CullMode.None };
 			
             mWaterEffect.CurrentTechnique = mWaterEffect.Techniques[ "Water" ];
 			
@@ -449,19 +445,15 @@ namespace XNACommon
             mWaterEffect.Parameters["xElapsedTime"].SetValue(mrGameTime);
             mWaterEffect.Parameters["xCamPos"].SetValue(mRenderProperties.mCurrCameraPos);
 			
-            mWaterEffect.Begin();
             foreach (EffectPass pass in mWaterEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
-                mGraphics.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, mGerstnerVertices, 0, mGerstnerVertices.Length, indices, 0, indices.Length / 3);
-                pass.End();
+                pass.Apply();
+                mGraphics.GraphicsDevice.DrawUserIndexedPrimitives<VertexPositionNormalTexture>(PrimitiveType.TriangleList, mGerstnerVertices, 0, mGerstnerVertices.Length, indices, 0, indices.Length / 3, mDeclaration);
             }
-            mWaterEffect.End();
 
             // if the water was drawn wireframed, we want to make sure to reset it to filled
-            mGraphics.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
-            // set our graphics device's culling back to the default
-            mGraphics.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;			
+            // and set our graphics device's culling back to the default
+            mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;			
         
 		}
 

@@ -279,7 +279,7 @@ namespace FallDown
                 mGame.mRenderObjects.mSFXCharFall[mGame.mRand.Next(2)].Play(
                     0.125f,
                     lrPitch,
-                    0.0f, false);
+                    0.0f);
             }
             
             if (mbFalling == false)
@@ -290,7 +290,7 @@ namespace FallDown
                     mGame.mRenderObjects.mSFXCharLand[mGame.mRand.Next(6)].Play(
                         0.35f,
                         pitch,
-                        0.0f, false);
+                        0.0f);
 
                     for (int i = -8; i < 8; i++)
                     {
@@ -348,11 +348,11 @@ namespace FallDown
                 {
                     if (mGame.mnDeathSoundDamper == 0)
                     {
-                        mGame.mRenderObjects.mSFXSplat.Play(.8f);
+                        mGame.mRenderObjects.mSFXSplat.Play(.8f, 0f, 0f);
                         mGame.mnDeathSoundDamper = 120;
                     }
 
-                    mGame.mRenderObjects.mSFXDeath[mnUpdates%8].Play(.5f);
+                    mGame.mRenderObjects.mSFXDeath[mnUpdates%8].Play(.5f, 0f, 0f);
                     mGame.mnNumBloodySaws += 4;
                 }
                 mbAlive = false;
