@@ -27,17 +27,14 @@ namespace FallDown.Tests
             {
                 using (GameSession lSession = new GameSession(0))
                 {
+                    // every update's status, after the game's own update
                     RenderObjects lObjects = lSession.mGame.mRenderObjects;
+                    HashSet<string> lStatus = new HashSet<string>();
+                    lSession.Watch(() => lStatus.Add(lObjects.mStatusString));
                     lSession.Frames(1);
                     Assert.NotNull(lObjects.mFont);
                     Assert.NotNull(lObjects.mEvilLogo);
-
-                    HashSet<string> lStatus = new HashSet<string>();
-                    lSession.Until(() =>
-                    {
-                        lStatus.Add(lObjects.mStatusString);
-                        return lSession.State == eGameState.eStateTitle;
-                    });
+                    lSession.UntilState(eGameState.eStateTitle);
 
                     Assert.Subset(lStatus, new HashSet<string> { "Preparing load...", "Loading...", "Sharpening Blades..." });
                     Assert.Equal(RenderObjects.eLoadStatus.Done, lObjects.meLoadStatus);
@@ -99,9 +96,16 @@ namespace FallDown.Tests
 
                     VirtualPads.Set(1, "LeftY", 0);
                     VirtualPads.Set(1, "RightY", 0);
-                    lSession.Frames(200);
-                    Assert.Equal(eGameState.eStateCharacter, lSession.State);
-                    lSession.UntilState(eGameState.eStateDifficulty, 120);
+
+                    // the countdown: 300 updates, 5 s
+                    int lnLastUpdate = 0;
+                    lSession.Watch(() =>
+                    {
+                        if (lSession.State == eGameState.eStateCharacter)
+                            lnLastUpdate = (int)GameSession.Peek(lSession.mGame, "mnUpdates");
+                    });
+                    lSession.UntilState(eGameState.eStateDifficulty, 400);
+                    Assert.Equal(300, lnLastUpdate);
 
                     bool[] laUnlocked = (bool[])GameSession.Peek(lSession.mGame, "mbCharacterUnlockStatus");
                     Assert.Equal(lnUp, laChosen[0]);
@@ -162,12 +166,16 @@ namespace FallDown.Tests
 
                     float lrSpeed = lGame.mLevel.mrSpeed;
                     int lnScore = lGame.mLevel.mnScore;
-                    float lrX = ((Vector2)GameSession.Peek(lGame.maPlayers[0], "mPos")).X;
+                    // both sticks right: a row has one hole, so one of the two at least is on a block and runs
+                    float lrX0 = ((Vector2)GameSession.Peek(lGame.maPlayers[0], "mPos")).X;
+                    float lrX4 = ((Vector2)GameSession.Peek(lGame.maPlayers[4], "mPos")).X;
                     VirtualPads.Set(1, "LeftX", 1);
+                    VirtualPads.Set(1, "RightX", 1);
                     lSession.Frames(20);
                     Assert.True(lGame.mLevel.mrSpeed > lrSpeed);
                     Assert.True(lGame.mLevel.mnScore > lnScore);
-                    Assert.True(((Vector2)GameSession.Peek(lGame.maPlayers[0], "mPos")).X > lrX);
+                    Assert.True(((Vector2)GameSession.Peek(lGame.maPlayers[0], "mPos")).X > lrX0
+                                || ((Vector2)GameSession.Peek(lGame.maPlayers[4], "mPos")).X > lrX4);
 
                     // the rows carry them up into the saws
                     lSession.Until(() => !lGame.maPlayers[0].IsAlive() || !lGame.maPlayers[4].IsAlive(), 1500);
@@ -200,11 +208,13 @@ namespace FallDown.Tests
                     lSession.Frames(20);
                     Assert.True(lSession.mGame.mLevel.mnScore > lnScore);
 
+                    // held for 5 s: 313 updates of 16 ms
                     lSession.Press(1, "Start");
+                    int lnUpdates = 0;
+                    lSession.Watch(() => lnUpdates++);
                     VirtualPads.Set(1, "Y", 1);
-                    lSession.Frames(290);
-                    Assert.False(lSession.HasExited);
-                    lSession.Until(() => lSession.HasExited, 60);
+                    lSession.Until(() => lSession.HasExited, 400);
+                    Assert.InRange(lnUpdates, 312, 316);
                 }
             });
         }
@@ -246,6 +256,8 @@ namespace FallDown.Tests
                     Game1 lGame = lSession.mGame;
                     lSession.Frames(5);
 
+                    int lnUpdates = 0;
+                    lSession.Watch(() => lnUpdates++);
                     lGame.maPlayers[4].Murder();
                     lSession.Frames(2);
                     Assert.Equal(0, GameSession.Peek(lGame, "mnWinnerID"));
@@ -256,9 +268,8 @@ namespace FallDown.Tests
                     Assert.Equal(-1, GameSession.Peek(lGame, "mnWinnerID"));
                     Assert.Same(lGame.mRenderObjects.mSFXDraw, MediaPlayer.Queue.ActiveSong);
 
-                    lSession.Frames(290);
-                    Assert.Equal(eGameState.eStatePlaying, lSession.State);
-                    lSession.UntilState(eGameState.eStateResults, 60);
+                    lSession.UntilState(eGameState.eStateResults, 400);
+                    Assert.InRange(lnUpdates, 312, 316);
                 }
             });
         }

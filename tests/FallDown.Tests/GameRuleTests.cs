@@ -148,7 +148,7 @@ namespace FallDown.Tests
                 using (GameSession lSession = new GameSession(1))
                 {
                     Game1 lGame = LoadedGame(lSession);
-                    LonePlayer lLone = new LonePlayer(lGame, 4, 2 * V_BLOCK - 112);
+                    LonePlayer lLone = new LonePlayer(lGame, 1, 2 * V_BLOCK - 112);
                     VirtualPads.Set(1, "LeftX", -1);
                     lLone.Frames(120);
                     VirtualPads.Set(1, "LeftX", 0);

@@ -130,6 +130,30 @@ namespace FallDown.Tests
             return lCaptured.ToString();
         }
 
+        /// <summary>
+        /// Calls lWatch at the end of every update of the game, frames or not.
+        /// </summary>
+        public void Watch(Action lWatch)
+        {
+            mGame.Components.Add(new Watcher(mGame, lWatch));
+        }
+
+        sealed class Watcher : GameComponent
+        {
+            readonly Action mWatch;
+
+            public Watcher(Game lGame, Action lWatch)
+                : base(lGame)
+            {
+                mWatch = lWatch;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                mWatch();
+            }
+        }
+
         public void Dispose()
         {
             for (int lnPad = 1; lnPad <= 4; lnPad++)
