@@ -25,6 +25,10 @@ namespace XNACommon
 
         float mrFireScale;
 
+        // One plus one, colour and alpha
+        static readonly BlendState mFireBlend = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One,
+                                                                 ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+
         VertexPositionTexture[] fireVertices;
 
         public XNAFire(GraphicsDeviceManager lGraphics)
@@ -86,8 +90,7 @@ namespace XNACommon
 
             mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             mFireEffect.Parameters["xWVPMatrix"].SetValue(WVPMatrix);
-            mGraphics.GraphicsDevice.BlendState = new BlendState { ColorSourceBlend = Blend.One, AlphaSourceBlend = Blend.One,
-                                                                   ColorDestinationBlend = Blend.One, AlphaDestinationBlend = Blend.One };
+            mGraphics.GraphicsDevice.BlendState = mFireBlend;
             mGraphics.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             foreach (EffectPass pass in mFireEffect.CurrentTechnique.Passes)

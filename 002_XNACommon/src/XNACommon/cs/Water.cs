@@ -425,8 +425,9 @@ namespace XNACommon
 		{
 	
 			 if (Keyboard.GetState().IsKeyDown(Keys.S))
-				mGraphics.GraphicsDevice.RasterizerState = new RasterizerState { FillMode = FillMode.WireFrame };
-            mGraphics.GraphicsDevice.RasterizerState = new RasterizerState { FillMode = mGraphics.GraphicsDevice.RasterizerState.FillMode, CullMode = CullMode.None };
+				mGraphics.GraphicsDevice.RasterizerState = mWireFrameNoCull;
+			 else
+				mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 			
             mWaterEffect.CurrentTechnique = mWaterEffect.Techniques[ "Water" ];
 			
@@ -464,6 +465,8 @@ namespace XNACommon
 		
 		
 		VertexDeclaration mDeclaration;
+		
+		static readonly RasterizerState mWireFrameNoCull = new RasterizerState { FillMode = FillMode.WireFrame, CullMode = CullMode.None };
 		
 		Texture2D mWaterBump;
 		
