@@ -72,7 +72,11 @@ namespace XNACommonExample
         {
             // A track authored elsewhere: the camera flies along X, a node every 10 s
             StorageDevice lDevice = new StorageDevice();
-            string lFolder = lDevice.OpenContainer("X-Fighter").Path;
+            string lFolder;
+            using (StorageContainer lContainer = lDevice.OpenContainer("X-Fighter"))
+            {
+                lFolder = lContainer.Path;
+            }
             CameraTrackData lAuthored = new CameraTrackData();
             for (int n = 0; n < 64; n++)
             {

@@ -215,6 +215,7 @@ namespace XNACommon
             mrTrackTime = 0;
             mnCurrentNode = 0;
             mnNextNode = 1;
+            mrTimeUntilNextNode = mTrackData.maNodes[1].mTime;
         }
 
         public CameraTrack()
@@ -310,9 +311,9 @@ namespace XNACommon
 
         public void SaveToDisk()
         {
-            StorageContainer container = mDevice.OpenContainer("X-Fighter");
+            using StorageContainer container = mDevice.OpenContainer("X-Fighter");
             string filename = System.IO.Path.Combine(container.Path, mCameraTrackFileName);
-            System.IO.FileStream lFile = System.IO.File.Open(filename, System.IO.FileMode.Create);
+            using System.IO.FileStream lFile = System.IO.File.Open(filename, System.IO.FileMode.Create);
 
             System.Xml.Serialization.XmlSerializer lSer = new System.Xml.Serialization.XmlSerializer(typeof(CameraTrackData));
             lSer.Serialize(lFile, mTrackData);
@@ -322,17 +323,17 @@ namespace XNACommon
 
         public void LoadFromDisk()
         {
-            StorageContainer container = mDevice.OpenContainer("X-Fighter");
+            using StorageContainer container = mDevice.OpenContainer("X-Fighter");
             string filename = System.IO.Path.Combine(container.Path, mCameraTrackFileName);
             if (!System.IO.File.Exists(filename))
                 return;
 
-            System.IO.FileStream lFile = System.IO.File.Open(filename, System.IO.FileMode.OpenOrCreate);
+            using System.IO.FileStream lFile = System.IO.File.Open(filename, System.IO.FileMode.OpenOrCreate);
 
             System.Xml.Serialization.XmlSerializer lSer = new System.Xml.Serialization.XmlSerializer(typeof(CameraTrackData));
             System.Xml.XmlReaderSettings lSettings = new System.Xml.XmlReaderSettings();
             lSettings.XmlResolver = null;
-            System.Xml.XmlReader lReader = System.Xml.XmlReader.Create(lFile, lSettings);
+            using System.Xml.XmlReader lReader = System.Xml.XmlReader.Create(lFile, lSettings);
             mTrackData = (CameraTrackData)lSer.Deserialize(lReader);
 
             lReader.Close();
@@ -473,6 +474,11 @@ namespace XNACommon
                 }
 
                 mrTrackTime += (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+                if (mrTrackTime >= mrTotalTime)
+                {
+                    mrTrackTime = mrTotalTime;
+                }
             }
 
             if (mbInEditMode == true)
@@ -540,7 +546,7 @@ namespace XNACommon
                     {
                         mrTrackTime = mTrackData.maNodes[mnNextNode].mTime;
 
-                        if (mnCurrentNode <= mnNumNodes)
+                        if (mnCurrentNode < mnNumNodes - 2)
                         {
                             mnCurrentNode++;
                         }
@@ -615,13 +621,13 @@ namespace XNACommon
                 lKeyboardState = Keyboard.GetState();
                 if (lKeyboardState.IsKeyDown(Keys.PageDown))
                 {
-                    mTrackData.maNodes[mnCurrentNode].mTarget.Z += 1;
+                    mTrackData.maNodes[mnCurrentNode].mTarget.Y += 1;
                 }
 
                 lKeyboardState = Keyboard.GetState();
                 if (lKeyboardState.IsKeyDown(Keys.PageUp))
                 {
-                    mTrackData.maNodes[mnCurrentNode].mTarget.Z -= 1;
+                    mTrackData.maNodes[mnCurrentNode].mTarget.Y -= 1;
                 }
 
 
@@ -660,6 +666,10 @@ namespace XNACommon
 
         public void MoveToNextNode()
         {
+           // Hold on the last node
+           if (mnNextNode >= mnNumNodes - 1)
+               return;
+
            mnNextNode++;
            mnCurrentNode++;
 

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using XNACommon;
 using XNACommon.Particles;
@@ -106,7 +108,10 @@ namespace FallDown.Tests
 
         static string TrackFolder()
         {
-            return new StorageDevice().OpenContainer("X-Fighter").Path;
+            using (StorageContainer lContainer = new StorageDevice().OpenContainer("X-Fighter"))
+            {
+                return lContainer.Path;
+            }
         }
 
         [Fact]
@@ -155,6 +160,32 @@ namespace FallDown.Tests
                         lLoaded.Update(Step(1), Vector3.Zero, Vector3.Zero);
                         Assert.Equal(laPath[i], lLoaded.GetPos());
                     }
+
+                    // rewound mid-track it plays the same path again, and it holds on the last node
+                    lLoaded.Rewind();
+                    for (int i = 0; i < 16; i++)
+                    {
+                        lLoaded.Update(Step(1), Vector3.Zero, Vector3.Zero);
+                        Assert.Equal(laPath[i], lLoaded.GetPos());
+                    }
+                    for (int i = 0; i < 700; i++)
+                        lLoaded.Update(Step(1), Vector3.Zero, Vector3.Zero);
+                    Assert.Equal(new Vector3(6300, 0, 0), lLoaded.GetPos());
+
+                    // in edit mode, NumPad9 steps on node by node up to the last
+                    List<Keys> laKeys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                    lTrack.SetEditMode(true);
+                    laKeys.Add(Keys.NumPad9);
+                    try
+                    {
+                        for (int i = 0; i < 4000; i++)
+                            lTrack.Update(Step(1 / 60f), Vector3.Zero, Vector3.Zero);
+                    }
+                    finally
+                    {
+                        laKeys.Remove(Keys.NumPad9);
+                    }
+                    Assert.Equal(new Vector3(6300, 0, 0), lTrack.GetPos());
                 }
             });
         }
@@ -194,8 +225,8 @@ namespace FallDown.Tests
             Assert.Equal(MathHelper.Pi, lProperties.VectorToAngle(new Vector2(-1, 0)), 5);
             Assert.Equal(3 * MathHelper.PiOver2, lProperties.VectorToAngle(new Vector2(0, -1)), 5);
             Vector2 lVector = lProperties.AngleToVector(MathHelper.PiOver2);
-            Assert.Equal(-1, lVector.X, 5);
-            Assert.Equal(0, lVector.Y, 5);
+            Assert.Equal(0, lVector.X, 5);
+            Assert.Equal(1, lVector.Y, 5);
 
             lProperties.mGraphics = null;
             Assert.Throws<Exception>(() => lProperties.UpdateViewAndProjection());
@@ -223,6 +254,19 @@ namespace FallDown.Tests
                     Assert.NotEqual(10, lrHeight);
                     lWater.Update(1 / 60f);
                     Assert.NotEqual(lrHeight, lWater.GetWaterHeight(40, -40));
+
+                    // the normals face up, tilted away from the slope
+                    VertexPositionNormalTexture[] laVerts = (VertexPositionNormalTexture[])GameSession.Peek(lWater, "mGerstnerVertices");
+                    for (int x = 1; x < 47; x++)
+                    {
+                        for (int y = 1; y < 47; y++)
+                        {
+                            Vector3 lNormal = laVerts[x + y * 48].Normal;
+                            Assert.True(lNormal.Y > 0);
+                            float lrRise = laVerts[x + (y + 1) * 48].Position.Y - laVerts[x + (y - 1) * 48].Position.Y;
+                            Assert.True(Math.Abs(lrRise) < 0.5f || lNormal.Z * lrRise < 0);
+                        }
+                    }
 
                     lProperties.mCurrCameraPos = new Vector3(0, 50, -100);
                     lProperties.mTargCameraPos = new Vector3(0, 50, -100);

@@ -70,7 +70,7 @@ namespace XNACommon
                 lMeshPosition = mesh.BoundingSphere.Center;
 
                 // Set the time of the shader
-                mFireEffect.Parameters["xTime"].SetValue((float)(0.1f * mrTime * xx));
+                mFireEffect.Parameters["xTime"].SetValue((float)(0.1f * mrTime + xx));
                 // Apply the world transform because the points are in world space
                 Matrix lMatRot = Matrix.CreateRotationX(lRotation.X) * Matrix.CreateRotationY(lRotation.Y) * Matrix.CreateRotationZ(lRotation.Z);
                 this.RenderAFire(lPos, lMeshPosition, WVPMatrix, new Vector3( 0.5071f * mrFireScale, lrExtraScale * mrFireScale, 0.820721f * mrFireScale ), lRotation );

@@ -113,7 +113,7 @@ namespace XNACommon
             lDiff = (mCurrCameraTarget - mTargCameraTarget) / mrTrackRate;
             mCurrCameraTarget -= lDiff;
 
-            mCameraRight = Vector3.Cross(mCurrCameraPos, mCurrCameraTarget);
+            mCameraRight = Vector3.Cross(mCurrCameraTarget - mCurrCameraPos, Vector3.Up);
 
             mProjection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(mFov), mAspectRatio, mNearClip, mFarClip);
             mView = Matrix.CreateLookAt(mCurrCameraPos, mCurrCameraTarget, Vector3.Up);
@@ -167,8 +167,8 @@ namespace XNACommon
         {
             Vector2 lVector = new Vector2( 0.0f );
 
-            lVector.X = -(float)Math.Sin(lrAngle);
-            lVector.Y = (float)Math.Cos(lrAngle);
+            lVector.X = (float)Math.Cos(lrAngle);
+            lVector.Y = (float)Math.Sin(lrAngle);
 
             return (lVector);
         }

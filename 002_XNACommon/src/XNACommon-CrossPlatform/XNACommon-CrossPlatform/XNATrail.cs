@@ -61,7 +61,7 @@ namespace XNACommon
                 XNAEngineTrailNode lNode = mNodes[i];
 
                 lVertexArray[i].Position = new Vector3( lNode.X, lNode.Y, lNode.Z );
-                lVertexArray[i].Color = new Color((byte) 128, (byte) 128, (byte) 128, (byte) (lNode.A * 255));
+                lVertexArray[i].Color = new Color(mTrailColour.R, mTrailColour.G, mTrailColour.B, (byte) (lNode.A * 255));
 
             }
 

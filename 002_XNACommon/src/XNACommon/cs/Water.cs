@@ -352,10 +352,10 @@ namespace XNACommon
 						
 						
 						
-						Vector3 lDirU = new Vector3(1, 0, lTRuPos - lTLuPos);
-						Vector3 lDirV = new Vector3(0, 1, lBRuPos - lBLuPos);
+						Vector3 lDirU = new Vector3(2 * lnStepX, lTRuPos - lTLuPos, 0);
+						Vector3 lDirV = new Vector3(0, lBRuPos - lBLuPos, 2 * lnStepY);
 						
-						Vector3 lNormal = Vector3.Cross(lDirU, lDirV);
+						Vector3 lNormal = Vector3.Cross(lDirV, lDirU);
 						lNormal.Normalize();
 						
 						mGerstnerVertices[vertexbuffer].Normal = lNormal;
@@ -395,8 +395,8 @@ namespace XNACommon
 		{
 			x-=mnWaterPosX;
 			y-=mnWaterPosZ;
-			x /= mnWaterSizeX / 2;
-			y /= mnWaterSizeY / 2;
+			x /= mnWaterSizeX / 1;
+			y /= mnWaterSizeY / 1;
 			
 			x += 0.5f;
 			y += 0.5f;
