@@ -37,7 +37,7 @@ namespace FallDown
         private int mnCurrentHighScore;
 
         private int mnDifficulty;
-        private String mnDifficultyString;
+        private String mDifficultyString;
 
         private float mrGameFPS;
         private float mrWallFPS;
@@ -898,16 +898,16 @@ namespace FallDown
                         {
                             for (int i = 0; i < mnIterations; i++)
                             {
-                                bool lbHalfBlocks;
-                                lbHalfBlocks = false;
+                                bool lbUpdateStatus;
+                                lbUpdateStatus = false;
                                 if (i == 0)
                                 {
-                                    lbHalfBlocks = true;
+                                    lbUpdateStatus = true;
                                 }
 
                                 maPlayers[n].Update(lrStep,
                                                     mnIterations,
-                                                    lbHalfBlocks);
+                                                    lbUpdateStatus);
                             }
                             if (maPlayers[n].IsAlive() == true)
                             {
@@ -1333,14 +1333,14 @@ namespace FallDown
                     {
                         
                         spriteBatch.Begin();
-                        float TIMER_OFFSET = (mnUpdates * 16f - 720);
+                        float lrTimerOffset = (mnUpdates * 16f - 720);
 
-                        if (TIMER_OFFSET > 280f)
+                        if (lrTimerOffset > 280f)
                         {
-                            TIMER_OFFSET = 280.0f;
+                            lrTimerOffset = 280.0f;
                         }
 
-                        spriteBatch.Draw(mRenderObjects.mChooseBackD, new Vector2(TIMER_OFFSET, 0), Color.White);
+                        spriteBatch.Draw(mRenderObjects.mChooseBackD, new Vector2(lrTimerOffset, 0), Color.White);
 
                         // for each possible character, draw a sprite on a ring segment.
                         float lrDistFromCentre = 256f;
@@ -1630,13 +1630,13 @@ namespace FallDown
                         XNAUVCoord lCore = new XNAUVCoord(1024, 384, 128, 128);
                         spriteBatch.Begin();
 
-                        float TIMER_OFFSET = (mnUpdates * 16f - 720);
+                        float lrTimerOffset = (mnUpdates * 16f - 720);
 
-                        if (TIMER_OFFSET > 280f)
+                        if (lrTimerOffset > 280f)
                         {
-                            TIMER_OFFSET = 280.0f;
+                            lrTimerOffset = 280.0f;
                         }
-                        spriteBatch.Draw(mRenderObjects.mChooseBackD, new Vector2(TIMER_OFFSET, 0), Color.White);
+                        spriteBatch.Draw(mRenderObjects.mChooseBackD, new Vector2(lrTimerOffset, 0), Color.White);
 
 
                         // for each possible difficulty, draw a sprite on a ring segment.
@@ -1946,7 +1946,7 @@ namespace FallDown
 
                         DrawStringWithShadow(mRenderObjects.mFont,
                                         new Vector2(640, 480),
-                                        mnDifficultyString,
+                                        mDifficultyString,
                                         Color.White, 1f);
 
                         spriteBatch.End();
@@ -2038,12 +2038,12 @@ namespace FallDown
                                 {
                                     lrAlpha = 1;
                                 }
-                                Color lTemp = new Color(1f, 1f, 1f, lrAlpha);
+                                Color lLineCol = new Color(1f, 1f, 1f, lrAlpha);
 
                                 spriteBatch.Draw(mRenderObjects.mSpeedLines,
                                                     lPos - lRotPos,
                                                     null,
-                                                    lTemp,
+                                                    lLineCol,
                                                     (float)Math.PI / 4,
                                                     new Vector2(360),
                                                     2f,
@@ -2101,7 +2101,7 @@ namespace FallDown
                         {
                             DrawStringWithShadow(mRenderObjects.mFont,
                                             new Vector2(640, 384 - mnUpdates * 2),
-                                            mnDifficultyString,
+                                            mDifficultyString,
                                             new Color(1, 1, 1, lrAlphaDiffString),
                                             1f);
                         }
@@ -2216,22 +2216,22 @@ namespace FallDown
 
         private void SetDifficultyString()
         {
-            mnDifficultyString = "ERROR";
+            mDifficultyString = "ERROR";
             if (mnDifficulty == 0)
             {
-                mnDifficultyString = "Hard";
+                mDifficultyString = "Hard";
             }
             if (mnDifficulty == 1)
             {
-                mnDifficultyString = "Medium";
+                mDifficultyString = "Medium";
             }
             if (mnDifficulty == 2)
             {
-                mnDifficultyString = "Easy";
+                mDifficultyString = "Easy";
             }
             if (mnDifficulty == 3)
             {
-                mnDifficultyString = "Extreme";
+                mDifficultyString = "Extreme";
             }
             meDifficulty = (eDifficulty)mnDifficulty;
             mnIterations = 1;

@@ -99,17 +99,17 @@ namespace XNACommon
                             lPos += mCamPos;
 
                             byte lAlpha;
-                            float lrAlphaTempLeterMeBadge = maParticle[i].mrAlpha + maParticle[i].mrBaseAlpha;
-                            if (lrAlphaTempLeterMeBadge < 0.0f)
+                            float lrAlpha = maParticle[i].mrAlpha + maParticle[i].mrBaseAlpha;
+                            if (lrAlpha < 0.0f)
                             {
-                                lrAlphaTempLeterMeBadge = 0.0f;
+                                lrAlpha = 0.0f;
                             }
-                            if (lrAlphaTempLeterMeBadge > 255.0f)
+                            if (lrAlpha > 255.0f)
                             {
-                                lrAlphaTempLeterMeBadge = 255.0f;
+                                lrAlpha = 255.0f;
                             }
 
-                            lAlpha = (byte)lrAlphaTempLeterMeBadge;
+                            lAlpha = (byte)lrAlpha;
 
                             Color lColor = new Color(maParticle[i].mColor.R, maParticle[i].mColor.G, maParticle[i].mColor.B, lAlpha);
 

@@ -60,7 +60,7 @@ namespace XNACommon
             Vector3 lMeshPosition;
 
             // Render the mesh
-            int xx = 0;
+            int lnMesh = 0;
 
             float lrExtraScale = lrDamage * 0.5f;
 
@@ -70,12 +70,12 @@ namespace XNACommon
                 lMeshPosition = mesh.BoundingSphere.Center;
 
                 // Set the time of the shader
-                mFireEffect.Parameters["xTime"].SetValue((float)(0.1f * mrTime + xx));
+                mFireEffect.Parameters["xTime"].SetValue((float)(0.1f * mrTime + lnMesh));
                 // Apply the world transform because the points are in world space
                 Matrix lMatRot = Matrix.CreateRotationX(lRotation.X) * Matrix.CreateRotationY(lRotation.Y) * Matrix.CreateRotationZ(lRotation.Z);
                 this.RenderAFire(lPos, lMeshPosition, WVPMatrix, new Vector3( 0.5071f * mrFireScale, lrExtraScale * mrFireScale, 0.820721f * mrFireScale ), lRotation );
 
-                xx++;
+                lnMesh++;
             }// Foreach
 
         }// Render()
@@ -83,10 +83,10 @@ namespace XNACommon
         private void RenderAFire(Vector3 lFinalPos, Vector3 lMeshPos, Matrix WVPMatrix, Vector3 lSize, Vector3 lRot)
         {
             // Rotation matrix is already included in the vertex data
-            Matrix lFiREMat = Matrix.CreateRotationX(lRot.X) * Matrix.CreateRotationY(lRot.Y) * Matrix.CreateRotationZ(lRot.Z);
+            Matrix lFireMat = Matrix.CreateRotationX(lRot.X) * Matrix.CreateRotationY(lRot.Y) * Matrix.CreateRotationZ(lRot.Z);
 
             // Transform the fire verts onto their actual position
-            SetUpFireVertices(lFiREMat, lMeshPos, lFinalPos, lSize);
+            SetUpFireVertices(lFireMat, lMeshPos, lFinalPos, lSize);
 
             mGraphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
             mFireEffect.Parameters["xWVPMatrix"].SetValue(WVPMatrix);
