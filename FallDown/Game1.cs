@@ -634,7 +634,7 @@ namespace FallDown
 
                         mPlayerOnTitle = new Vector2[mRenderObjects.mNumPlayers];
 						mbCharacterUnlockStatus = new bool[mRenderObjects.mNumPlayers];
-                        mnPlayerCharacter = new int[8];
+                        mnPlayerCharacter = new int[mnMaxPlayers];
 
                         mPlayerCore = new XNAUVCoord(1024, 384, 128, 128);
 						
@@ -700,7 +700,7 @@ namespace FallDown
                         mEvilInstance.Stop(true);
                         mSawBladeIntro.Stop(true);
 
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < mnMaxPlayers; i++)
                         {
                             mnPlayerCharacter[i] = -1;
                         }
@@ -1066,7 +1066,7 @@ namespace FallDown
 
         private void AssignCharstoIdlePlayers()
         {
-            for (int i = 0; i < 8;i++)
+            for (int i = 0; i < mnMaxPlayers;i++)
             {
                 if (mnPlayerCharacter[i] == -1)
                 {
@@ -1083,7 +1083,7 @@ namespace FallDown
             {
                 bool lbAlreadyChosen = false;
 
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < mnMaxPlayers; j++)
                 {
                     if (mnPlayerCharacter[j] == i)
                     {
@@ -1356,7 +1356,7 @@ namespace FallDown
                             lanUnlockedIDs[i] = -1;
                         }
                         // now the players.
-                        Vector2[] lPlayerPos = new Vector2[8];
+                        Vector2[] lPlayerPos = new Vector2[mnMaxPlayers];
 
                         lPlayerPos[0] = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left;
                         lPlayerPos[1] = GamePad.GetState(PlayerIndex.One).ThumbSticks.Right;
@@ -1369,7 +1369,7 @@ namespace FallDown
 
                         bool lbAnyVibrationSetThisFrame = false;
 
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < mnMaxPlayers; i++)
                         {
                             Vector2 lDistFromCentre = new Vector2((float)Math.Sin(i * 0.7825f), (float)Math.Cos(i * 0.7825f));
                             Vector2 lPPos = lPlayerPos[i];
@@ -1653,7 +1653,7 @@ namespace FallDown
                         }
 
                         // now the players.
-                        Vector2[] lPlayerPos = new Vector2[8];
+                        Vector2[] lPlayerPos = new Vector2[mnMaxPlayers];
 
                         lPlayerPos[0] = GamePad.GetState(PlayerIndex.One).ThumbSticks.Left;
                         lPlayerPos[1] = GamePad.GetState(PlayerIndex.One).ThumbSticks.Right;
@@ -1666,7 +1666,7 @@ namespace FallDown
 
                         bool lbAnyVibrationThisFrame = false;
 
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < mnMaxPlayers; i++)
                         {
                             PlayerIndex lPlayerIndex = PlayerIndex.One;
                             if (i == 0)

@@ -421,12 +421,12 @@ namespace FallDown
             if (lbLeft)
             {
                 mrXVel -= mGame.GetAccel();
-                mnFrame = 2;
+                mnFrame = V_LEFT_FRAME;
             }
             if (lbRight)
             {
                 mrXVel += mGame.GetAccel();
-                mnFrame = 19;
+                mnFrame = V_RIGHT_FRAME;
             }
 
             mrXVel *= mGame.GetFriction();

@@ -12,10 +12,10 @@ namespace XNACommon
 		{
 			mAspectRatio = lAspectRatio;
 			mContent = lContent;
-			maParticle = new PGParticle[4096];
-			for (int i=0;i<4096;i++) { maParticle[i] = new PGParticle();	maParticle[i].Init(lContent, lAspectRatio); }	
-			maModels = new Model[16];
-			for (int i=0;i<16;i++) { maModels[i] = new Model(((IGraphicsDeviceService)lContent.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice, new System.Collections.Generic.List<ModelBone>(), new System.Collections.Generic.List<ModelMesh>()); }	
+			maParticle = new PGParticle[V_NUM_PARTICLES];
+			for (int i=0;i<V_NUM_PARTICLES;i++) { maParticle[i] = new PGParticle();	maParticle[i].Init(lContent, lAspectRatio); }	
+			maModels = new Model[V_NUM_MODELS];
+			for (int i=0;i<V_NUM_MODELS;i++) { maModels[i] = new Model(((IGraphicsDeviceService)lContent.ServiceProvider.GetService(typeof(IGraphicsDeviceService))).GraphicsDevice, new System.Collections.Generic.List<ModelBone>(), new System.Collections.Generic.List<ModelMesh>()); }	
 			mRand = new Random();
 		}
 		

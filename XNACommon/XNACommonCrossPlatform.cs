@@ -272,7 +272,7 @@ namespace XNACommon
 
             
             mrTrackTime = 0;
-            mrTotalTime = mTrackData.maNodes[63].mTime;
+            mrTotalTime = mTrackData.maNodes[V_MAX_CAMERA_NODES - 1].mTime;
             mnCurrentNode = 0;
             mnNextNode = 1;
 
