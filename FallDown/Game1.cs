@@ -1462,7 +1462,7 @@ namespace FallDown
                                             // Vibrate
                                             lbAnyVibrationSetThisFrame = true;
                                             GamePad.SetVibration(lPlayerIndex,
-                                                (float)(1), (float)(1));
+                                                1f, 1f);
                                             mnPlayerCharacter[i] = -1;
                                             break;
                                         }
@@ -2020,7 +2020,7 @@ namespace FallDown
                             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                             for (int i = 0; i < 4; i++)
                             {
-                                int lX = (int)((mrEndGameTimer * 6250f) / 1);
+                                int lX = (int)(mrEndGameTimer * 6250f);
                                 lX %= 2036;
                                 lX += 720;
                                 Vector2 lPos = new Vector2((float)lX);
@@ -2240,13 +2240,13 @@ namespace FallDown
         public void TurnVibrationOff()
         {
             GamePad.SetVibration(PlayerIndex.One,
-                (float)(0), (float)(0));
+                0f, 0f);
             GamePad.SetVibration(PlayerIndex.Two,
-                (float)(0), (float)(0));
+                0f, 0f);
             GamePad.SetVibration(PlayerIndex.Three,
-                (float)(0), (float)(0));
+                0f, 0f);
             GamePad.SetVibration(PlayerIndex.Four,
-                (float)(0), (float)(0));
+                0f, 0f);
         }
 
         private void RenderTitle()

@@ -308,8 +308,8 @@ namespace FallDown
                         mGame.mParticleSystem.maParticle[lnIndex].mRotSpeed = (float)(mGame.mRand.NextDouble() - .5f);
                         mGame.mParticleSystem.maParticle[lnIndex].mrScaleRate = 0.01f + (Math.Abs(i)) / 55.0f;
                         mGame.mParticleSystem.maParticle[lnIndex].mrScaleRate += (float)mGame.mRand.NextDouble() / 50;
-                        mGame.mParticleSystem.maParticle[lnIndex].mrBaseAlpha = -127 + 0;
-                        mGame.mParticleSystem.maParticle[lnIndex].mrMaxScale = 1 + (float)(mGame.mRand.NextDouble() * 1);
+                        mGame.mParticleSystem.maParticle[lnIndex].mrBaseAlpha = -127;
+                        mGame.mParticleSystem.maParticle[lnIndex].mrMaxScale = 1 + (float)mGame.mRand.NextDouble();
 
 
                     }

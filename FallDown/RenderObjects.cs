@@ -370,7 +370,7 @@ namespace FallDown
                 return false;
             }
 
-            return (meLoadStatus == eLoadStatus.Done) ? true : false;
+            return meLoadStatus == eLoadStatus.Done;
         }
     }
 }

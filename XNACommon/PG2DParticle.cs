@@ -126,7 +126,7 @@ namespace XNACommon
                 }
                 else
                 {
-                    mrRotation += 0.1f * (float)this.mMomentum.Length() * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    mrRotation += 0.1f * this.mMomentum.Length() * (float)gameTime.ElapsedGameTime.TotalSeconds;
                 }
 
                 if (mbFriction)

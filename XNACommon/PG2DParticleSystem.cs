@@ -113,7 +113,7 @@ namespace XNACommon
 
                             Color lColor = new Color(maParticle[i].mColor.R, maParticle[i].mColor.G, maParticle[i].mColor.B, lAlpha);
 
-                            Vector2 lBias = new Vector2((float)(maParticle[i].mSpriteTexture.Width / 2.0f), (float)(maParticle[i].mSpriteTexture.Height / 2.0f));
+                            Vector2 lBias = new Vector2(maParticle[i].mSpriteTexture.Width / 2.0f, maParticle[i].mSpriteTexture.Height / 2.0f);
 
                             lPos += lBias;
                             lPos.X = lPos.X - maParticle[i].mSpriteTexture.Width / 2.0f;

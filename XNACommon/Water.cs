@@ -151,8 +151,8 @@ namespace XNACommon
 			{
 				for (int y = 0; y < terrainHeight; y++)
 				{
-					float lrX = lnStepX * x * 1;
-					float lrY = lnStepY * y * 1;
+					float lrX = lnStepX * x;
+					float lrY = lnStepY * y;
 					
 					lrX -= mnWaterSizeX / 2f;
 					lrY -= mnWaterSizeY / 2f;
@@ -268,10 +268,6 @@ namespace XNACommon
 				{
 					for (int y = 0; y < terrainHeight; y++)
 					{
-						float lnFlux = 0;
-						
-						lnFlux += ((float) Math.Sin((float)(x/10f + y/10f + mrGameTime))) * 65536 / 10f;
-						
 						float lnOffsetX = 0;
 						float lnOffsetY = 0;
 						float lnOffsetZ = 0;
@@ -291,12 +287,11 @@ namespace XNACommon
 							lnOffsetX += lWave.mK.X * (1 / lWave.mLength) * lWave.mAmplitude * (float)Math.Sin(lnTempX);
 							lnOffsetY += lWave.mK.Y * (1 / lWave.mLength) * lWave.mAmplitude * (float)Math.Sin(lnTempY);
 							
-							float lnHeight = (lWave.mHeightAmp * 1);
-							float lnHeight1 = 0;
-							lnHeight1 += (float)Math.Cos(lnTempX);
-							lnHeight1 += (float)Math.Cos(lnTempY);
-							lnHeight1 *= lnHeight;							
-							lnOffsetZ += lnHeight1;
+							float lnHeight = 0;
+							lnHeight += (float)Math.Cos(lnTempX);
+							lnHeight += (float)Math.Cos(lnTempY);
+							lnHeight *= lWave.mHeightAmp;							
+							lnOffsetZ += lnHeight;
 							
 						}
 						
@@ -330,8 +325,8 @@ namespace XNACommon
 				{
 					int vertexbuffer = x + y * terrainWidth;
 					
-					float lrX = lnStepX * x * 1;
-					float lrY = lnStepY * y * 1;
+					float lrX = lnStepX * x;
+					float lrY = lnStepY * y;
 					
 					lrX -= mnWaterSizeX / 2f;
 					lrY -= mnWaterSizeY / 2f;
@@ -370,8 +365,8 @@ namespace XNACommon
 		{
 			x-=mnWaterPosX;
 			y-=mnWaterPosZ;
-			x /= mnWaterSizeX / 1;
-			y /= mnWaterSizeY / 1;
+			x /= mnWaterSizeX;
+			y /= mnWaterSizeY;
 			
 			x += 0.5f;
 			y += 0.5f;
@@ -395,8 +390,8 @@ namespace XNACommon
 		{
 			x-=mnWaterPosX;
 			y-=mnWaterPosZ;
-			x /= mnWaterSizeX / 1;
-			y /= mnWaterSizeY / 1;
+			x /= mnWaterSizeX;
+			y /= mnWaterSizeY;
 			
 			x += 0.5f;
 			y += 0.5f;

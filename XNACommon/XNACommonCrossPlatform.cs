@@ -639,9 +639,8 @@ namespace XNACommon
                     SaveToDisk();
                 }
 
-                KeyboardState lKeyboardState1 = Keyboard.GetState();
-
-                if (lKeyboardState1.IsKeyDown(Keys.L))
+                lKeyboardState = Keyboard.GetState();
+                if (lKeyboardState.IsKeyDown(Keys.L))
                 {
                     LoadFromDisk();
                 }

@@ -55,8 +55,6 @@ namespace XNACommon
         // of vertex data ting!
         public void RenderFire(Model lModel, float lrDamage, Vector3 lPos, Vector3 lRotation, Matrix WVPMatrix)
         {
-            int i = lModel.Meshes.Count;
-
             Vector3 lMeshPosition;
 
             // Render the mesh
@@ -70,9 +68,8 @@ namespace XNACommon
                 lMeshPosition = mesh.BoundingSphere.Center;
 
                 // Set the time of the shader
-                mFireEffect.Parameters["xTime"].SetValue((float)(0.1f * mrTime + lnMesh));
+                mFireEffect.Parameters["xTime"].SetValue(0.1f * mrTime + lnMesh);
                 // Apply the world transform because the points are in world space
-                Matrix lMatRot = Matrix.CreateRotationX(lRotation.X) * Matrix.CreateRotationY(lRotation.Y) * Matrix.CreateRotationZ(lRotation.Z);
                 this.RenderAFire(lPos, lMeshPosition, WVPMatrix, new Vector3( 0.5071f * mrFireScale, lrExtraScale * mrFireScale, 0.820721f * mrFireScale ), lRotation );
 
                 lnMesh++;

@@ -87,7 +87,7 @@ namespace XNACommon
             mCurrCameraPos = mCurrCameraPosStore;
             mCurrCameraTarget = mCurrCameraTargetStore;
 
-            mProjection = Matrix.CreatePerspectiveFieldOfView((float)MathHelper.ToRadians(mFov), mAspectRatio, mNearClip, mFarClip);
+            mProjection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(mFov), mAspectRatio, mNearClip, mFarClip);
             mView = Matrix.CreateLookAt(mCurrCameraPos, mCurrCameraTarget, Vector3.Up);
             WVPMatrix = Matrix.Identity * mView * mProjection;
         }
