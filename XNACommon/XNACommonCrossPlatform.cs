@@ -277,7 +277,7 @@ namespace XNACommon
             mnNextNode = 1;
 
             mbMoveToNextNode = false;
-            mbMoveToNextNode = false;
+            mbMoveToPrevNode = false;
 
             mnShowSaved = 0;
 
